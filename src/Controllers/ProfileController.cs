@@ -78,7 +78,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
         [ValidateAntiForgeryToken]
         public async Task<ActionResult> Create(Models.UserProfile model, string btnCreateCompany, string[] previousStartupNameList = null)
         {
-            if (model.CurrentOccupation == Models.UserProfile.Occupation.Student)
+            if (model.CurrentOccupation == Models.UserProfile.OccupationTypes.Student)
             {
                 if (string.IsNullOrEmpty(model.SchoolName))
                 {

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="DrateNo.ZENMEZO.ProofOfIdea.MvcApplication" Language="C#" %>

@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+
+namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
+{
+    /// <summary>
+    /// Starts the site with the README's start script on free ports, with a new database and mail
+    /// folder, and drives it over HTTP.
+    /// </summary>
+    public sealed class Site : IDisposable
+    {
+        public const string AdminEmail = "admin@zenmezo.localhost";
+        public const string AdminPassword = "Admin#2026";
+        private static readonly string root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
+        private readonly Process process;
+        private readonly string folder = Directory.CreateTempSubdirectory("poi-test-").FullName;
+        public readonly Uri BaseAddress;
+        public string MailDir => Path.Combine(folder, "mail");
+
+        public Site()
+        {
+            var port = FreePort();
+            BaseAddress = new Uri($"http://127.0.0.1:{port}/");
+            var start = new ProcessStartInfo("setsid", Path.Combine(root, "start.sh")) { RedirectStandardOutput = true, RedirectStandardError = true };
+            start.Environment["PORT"] = port.ToString();
+            start.Environment["FASTCGI_PORT"] = FreePort().ToString();
+            start.Environment["POI_DATA_DIR"] = Path.Combine(folder, "data");
+            start.Environment["MAIL_DIR"] = MailDir;
+            process = Process.Start(start);
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            var client = Client();
+            for (var i = 0; i < 120; i++)
+            {
+                try
+                {
+                    if (client.GetAsync("/").Result.StatusCode == HttpStatusCode.OK) return;
+                }
+                catch (AggregateException) { }
+                System.Threading.Thread.Sleep(1000);
+            }
+            throw new InvalidOperationException("the site did not start");
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>A browser of its own: cookies kept, redirects not followed.</summary>
+        public HttpClient Client()
+        {
+            var handler = new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() };
+            return new HttpClient(handler) { BaseAddress = BaseAddress, Timeout = TimeSpan.FromSeconds(120) };
+        }
+
+        /// <summary>Posts a form with the anti-forgery token of the page that shows it.</summary>
+        public static async Task<HttpResponseMessage> PostForm(HttpClient client, string page, string action, IEnumerable<KeyValuePair<string, string>> fields)
+        {
+            var html = await client.GetStringAsync(page);
+            var values = new List<KeyValuePair<string, string>>(fields);
+            var token = Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"");
+            if (token.Success) values.Add(new("__RequestVerificationToken", token.Groups[1].Value));
+            return await client.PostAsync(action, new FormUrlEncodedContent(values));
+        }
+
+        public static Dictionary<string, string> Form(params string[] pairs)
+        {
+            var form = new Dictionary<string, string>();
+            for (var i = 0; i < pairs.Length; i += 2) form[pairs[i]] = pairs[i + 1];
+            return form;
+        }
+
+        /// <summary>A client signed in with the given account.</summary>
+        public async Task<HttpClient> SignIn(string email, string password)
+        {
+            var client = Client();
+            var response = await PostForm(client, "/Account/Login", "/Account/Login", Form("Email", email, "Password", password));
+            Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+            return client;
+        }
+
+        public void Dispose()
+        {
+            // setsid made the script a group leader: end the whole group
+            Process.Start("kill", $"-TERM -{process.Id}").WaitForExit();
+            process.WaitForExit(10000);
+            Directory.Delete(folder, true);
+        }
+    }
+
+    [CollectionDefinition("site")]
+    public class SiteCollection : ICollectionFixture<Site>
+    {
+    }
+}
