@@ -140,7 +140,8 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                         UserName = mentor.Email,
                         Email = mentor.Email,
                         FirstName = mentor.FirstName,
-                        LastName = mentor.LastName
+                        LastName = mentor.LastName,
+                        ImageUrl = ""
                     };
                     var mentorRole = db.Roles.FirstOrDefault(r => r.Name == "ZENMEZO_Mentors");
                     if (mentorRole != null)

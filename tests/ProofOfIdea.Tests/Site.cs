@@ -26,6 +26,10 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
 
         public Site()
         {
+            // The SMTP sink's port is fixed by Web.config's mail settings
+            var smtp = new TcpListener(IPAddress.Loopback, 2525);
+            smtp.Start();
+            smtp.Stop();
             var port = FreePort();
             BaseAddress = new Uri($"http://127.0.0.1:{port}/");
             var start = new ProcessStartInfo("setsid", Path.Combine(root, "start.sh")) { RedirectStandardOutput = true, RedirectStandardError = true };
@@ -89,6 +93,29 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
             var response = await PostForm(client, "/Account/Login", "/Account/Login", Form("Email", email, "Password", password));
             Assert.Equal(HttpStatusCode.Found, response.StatusCode);
             return client;
+        }
+
+        /// <summary>A client signed in with a new account (user name and e-mail alike).</summary>
+        public async Task<HttpClient> Register(string email)
+        {
+            var client = Client();
+            var response = await PostForm(client, "/Account/Register", "/Account/Register", Form("Email", email, "Password", "pw", "ConfirmPassword", "pw"));
+            Assert.Equal("/Profile", response.Headers.Location?.OriginalString);
+            return client;
+        }
+
+        public static string NewEmail() => Guid.NewGuid().ToString("N") + "@test.localhost";
+
+        /// <summary>The text of the newest mail sent to the address.</summary>
+        public string LastMailTo(string email)
+        {
+            string found = null;
+            foreach (var file in new DirectoryInfo(Path.Combine(MailDir, "new")).GetFiles())
+            {
+                var text = File.ReadAllText(file.FullName);
+                if (text.Contains("To: " + email)) found = text;
+            }
+            return found;
         }
 
         public void Dispose()
