@@ -52,7 +52,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                     return View("Error");                    
                 }
 
-                if (dbCompany.AdministratorId == User.Identity.GetUserId() || this.UserManager.IsInRole(User.Identity.GetUserId(), "ZENMEZO_SuperAdmins"))
+                if (dbCompany.AdministratorId == User.Identity.GetUserId() || dbCompany.MentorId == User.Identity.GetUserId() || this.UserManager.IsInRole(User.Identity.GetUserId(), "ZENMEZO_SuperAdmins"))
                 {
                     return View("Create", this.getCompanyVM(dbCompany));
                 }
@@ -109,6 +109,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                     vmCompany.ProfileDescription = dbCompany.ProfileDescription;
                     vmCompany.VATStatus = dbCompany.VATStatus;
                     vmCompany.Website = dbCompany.Website;
+                    vmCompany.VATNumber = dbCompany.VATNumber;
                     vmCompany.LogoUrl = dbCompany.LogoUrl;
                 }
                 else if (dbCompany != null)
@@ -186,6 +187,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                 ProfileDescription = dbCompany.ProfileDescription,
                 VATStatus = dbCompany.VATStatus,
                 Website = dbCompany.Website,
+                VATNumber = dbCompany.VATNumber,
                 LogoUrl = dbCompany.LogoUrl,
                 Status = dbCompany.Status,
                 Id = dbCompany.Id
@@ -222,6 +224,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                             ProfileDescription = model.ProfileDescription,
                             VATStatus = model.VATStatus,
                             Website = model.Website,
+                            VATNumber = model.VATNumber,
                             Membership = model.Membership,
                             Name = model.Name,
                             DateCreated = DateTime.Now,
@@ -238,6 +241,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                         dbCompany.ProfileDescription = model.ProfileDescription;
                         dbCompany.VATStatus = model.VATStatus;
                         dbCompany.Website = model.Website;
+                        dbCompany.VATNumber = model.VATNumber;
                         dbCompany.Membership = model.Membership;
                         dbCompany.Name = model.Name;
                     }

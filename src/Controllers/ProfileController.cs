@@ -132,9 +132,9 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                 {
                     foreach (var prevStartupName in previousStartupNameList)
                     {
-                        if (user.Profile.PreviousStartups.FirstOrDefault(ps => ps.VATNumber == prevStartupName) == null)
+                        if (user.Profile.PreviousStartups.FirstOrDefault(ps => ps.Name == prevStartupName) == null)
                         {
-                            user.Profile.PreviousStartups.Add(new Models.CompanyStartup() { VATNumber = prevStartupName });
+                            user.Profile.PreviousStartups.Add(new Models.CompanyStartup() { Name = prevStartupName });
                         }
                     }
                 }

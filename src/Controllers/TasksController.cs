@@ -58,9 +58,19 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
             return false;
         }
 
+        /// <summary>
+        /// The state of an area's tasks in the user's selected company: 0 while some task is not
+        /// approved, 1 when all are approved, 2 when the mentor has confirmed them all.
+        /// </summary>
         public int GetTaskAreaStatus(TaskArea taskArea)
         {
-            return 0;
+            var user = HttpContext.GetOwinContext().GetUserManager<ApplicationUserManager>().FindById(User.Identity.GetUserId());
+            var tasks = user?.Profile?.SelectedCompany?.Tasks.Where(t => t.Task.Area == taskArea).ToList();
+            if (tasks == null || tasks.Count == 0)
+            {
+                return 0;
+            }
+            return tasks.All(t => t.DateConfirmed != null) ? 2 : tasks.All(t => t.DateApproved != null) ? 1 : 0;
         }
     }
 }
