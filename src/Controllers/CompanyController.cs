@@ -197,7 +197,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
         }
 
         [HttpPost]
-        [Route("Company/Create/{CompanyId?}")]
+        [Route("Create/{CompanyId:int?}")]
         public async Task<ActionResult> Create(CompanyViewModel model, int CompanyId = -1)
         {
             try

@@ -27,12 +27,19 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
         public Site()
         {
             // The SMTP sink's port is fixed by Web.config's mail settings
-            var smtp = new TcpListener(IPAddress.Loopback, 2525);
-            smtp.Start();
-            smtp.Stop();
+            try
+            {
+                var smtp = new TcpListener(IPAddress.Loopback, 2525);
+                smtp.Start();
+                smtp.Stop();
+            }
+            catch (SocketException)
+            {
+                throw new InvalidOperationException("port 2525 (SMTP) is in use: stop the running site first");
+            }
             var port = FreePort();
             BaseAddress = new Uri($"http://127.0.0.1:{port}/");
-            var start = new ProcessStartInfo("setsid", Path.Combine(root, "start.sh")) { RedirectStandardOutput = true, RedirectStandardError = true };
+            var start = new ProcessStartInfo(Path.Combine(root, "start.sh")) { RedirectStandardOutput = true, RedirectStandardError = true };
             start.Environment["PORT"] = port.ToString();
             start.Environment["FASTCGI_PORT"] = FreePort().ToString();
             start.Environment["POI_DATA_DIR"] = Path.Combine(folder, "data");
@@ -118,10 +125,44 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
             return found;
         }
 
+        /// <summary>Runs SQL on the site's database and returns what it prints.</summary>
+        public string Sql(string sql)
+        {
+            var sqlite = Process.Start(new ProcessStartInfo("sqlite3", new[] { Path.Combine(folder, "data", "ProofOfIdea.sqlite"), sql }) { RedirectStandardOutput = true });
+            var output = sqlite.StandardOutput.ReadToEnd().Trim();
+            sqlite.WaitForExit();
+            return output;
+        }
+
+        public string UserId(string email) => Sql($"SELECT Id FROM AspNetUsers WHERE UserName = '{email}'");
+
+        /// <summary>A mentor made by the super-admin, signed in after confirming the e-mail.</summary>
+        public async Task<(HttpClient Client, string Id)> Mentor()
+        {
+            var admin = await SignIn(AdminEmail, AdminPassword);
+            var email = NewEmail();
+            await admin.PostAsync("/Mentor/Create", new FormUrlEncodedContent(Form("Email", email, "FirstName", "Mentor")));
+            var link = Regex.Match(LastMailTo(email), "href=\"http://[^/]+(/Account/ConfirmEmail[^\"]+)\"").Groups[1].Value;
+            var client = Client();
+            await PostForm(client, link, link, Form("Password", "pw", "ConfirmPassword", "pw"));
+            return (client, UserId(email));
+        }
+
+        /// <summary>Creates a company through the company form and returns its id.</summary>
+        public static async Task<int> Company(HttpClient client, string administratorId, string mentorId, params string[] memberIds)
+        {
+            var form = new List<KeyValuePair<string, string>>(Form("Id", "0", "AdministratorId", administratorId, "MentorId", mentorId,
+                "Name", "Acme", "ProfileDescription", "Rockets", "VATStatus", "1", "Membership", "m", "Place", "1", "Exit", "e",
+                "ExitBusiness", "e", "ExitScale", "e", "ClusterId", "1", "Status", "1"));
+            foreach (var id in memberIds) form.Add(new("Members", id));
+            var response = await client.PostAsync("/company/Create", new FormUrlEncodedContent(form));
+            return int.Parse(Regex.Match(response.Headers.Location.OriginalString, "/Company/(\\d+)/Tasks").Groups[1].Value);
+        }
+
         public void Dispose()
         {
-            // setsid made the script a group leader: end the whole group
-            Process.Start("kill", $"-TERM -{process.Id}").WaitForExit();
+            // The script ends what it started when it is told to stop
+            Process.Start("kill", $"-TERM {process.Id}").WaitForExit();
             process.WaitForExit(10000);
             Directory.Delete(folder, true);
         }
