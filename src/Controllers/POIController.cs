@@ -101,6 +101,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                         mmProposalAnswer.Attachments.ToList().ForEach(a => attachments.Add(
                             new AnswerAttachment
                             {
+                                Id = Guid.NewGuid(),
                                 Answer = wrkAnswer,
                                 FileName = a.FileName,
                                 StorageFileName = a.StorageFileName
@@ -223,7 +224,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
         [Route("send/{id:int}")]
         public ActionResult Send(int id)
         {
-            using (ApplicationDbContext db = new ApplicationDbContext())
+            using (ApplicationDbContext db = HttpContext.GetOwinContext().Get<ApplicationDbContext>())
             {
                 BusinessProposal existingBusinessProposal =
                    db.BusinessProposals.Where(bp => bp.Id == id).First();
@@ -237,6 +238,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                     if (db.SaveChanges() > 0)
                     {
                         Company company = db.Companies.Where(c => c.Id == existingBusinessProposal.CompanyId).First();
+                        SendMessages(userManager, company);
                     }
                 }
                 return RedirectToAction("Version", "POI", new { companyId = existingBusinessProposal.CompanyId, version = existingBusinessProposal.Version });
@@ -268,7 +270,8 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
         [Route("approve/{id:int}")]
         public ActionResult Approve(int id)
         {
-            using (ApplicationDbContext db = new ApplicationDbContext())
+            // The request's own context, which also loaded the approving user
+            using (ApplicationDbContext db = HttpContext.GetOwinContext().Get<ApplicationDbContext>())
             {
                 TaskAssignment ta =
                     db.TaskAssignments.Where(ta2 => ta2.CompanyId == id && ta2.Task.Id == 2).First();
@@ -293,7 +296,8 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
 
         private void SendMessages(ApplicationUserManager userManager, Company company)
         {
-            using (ApplicationDbContext context = new ApplicationDbContext())
+            // The request's own context holds the company and the users that the messages reference
+            using (ApplicationDbContext context = HttpContext.GetOwinContext().Get<ApplicationDbContext>())
             {
                 //Messages to members
                 foreach (ApplicationUser user in company.Members)
@@ -340,6 +344,10 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
 
                 //Message to mentor
                 context.ZENMEZOMessageItems.Add(SendMessageToMentor(userManager, company));
+
+                // Each recipient's inbox is its ZENMEZOMessages list
+                context.ZENMEZOMessageItems.Local.ToList().ForEach(item => item.Recipient.ZENMEZOMessages.Add(item));
+                context.SaveChanges();
             }
         }
 
