@@ -58,8 +58,9 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                 return View("Error");
             }
             
-            // && binds tighter than ||, so super-admins always get the edit form, for any user id.
-            if (userId == User.Identity.GetUserId() && HttpContext.GetOwinContext().GetUserManager<ApplicationUserManager>().IsInRole(User.Identity.GetUserId(), "ZENMEZO_Mentors") || HttpContext.GetOwinContext().GetUserManager<ApplicationUserManager>().IsInRole(User.Identity.GetUserId(), "ZENMEZO_SuperAdmins"))
+            // && binds tighter than ||, so super-admins get the edit form for any user id that has a
+            // mentor profile; a user without one is shown read-only.
+            if (user.Mentor != null && (userId == User.Identity.GetUserId() && HttpContext.GetOwinContext().GetUserManager<ApplicationUserManager>().IsInRole(User.Identity.GetUserId(), "ZENMEZO_Mentors") || HttpContext.GetOwinContext().GetUserManager<ApplicationUserManager>().IsInRole(User.Identity.GetUserId(), "ZENMEZO_SuperAdmins")))
             {
                 var mentor = new MentorViewModel
                 {
@@ -163,8 +164,12 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                         var callbackUrl = Url.Action("ConfirmEmail", "Account", new { userId = mentorUser.Id, code = code }, protocol: Request.Url.Scheme);
                         await UserManager.SendEmailAsync(mentorUser.Id, ResourceLang.MailAccountCreateSubject, ResourceLang.MailAccountCreateBody.Replace("%%CALLBACK_URL%%", callbackUrl));
                     }
-                    // Assigned whether or not creation succeeded; the lookup below depends on the
-                    // profile having been stored.
+                    else
+                    {
+                        // Nothing was stored (an e-mail already taken): the errors go back on the form
+                        result.Errors.ToList().ForEach(error => ModelState.AddModelError(string.Empty, error));
+                        return View(mentor);
+                    }
                     mentorUserId = mentorUser.Id;
                 }
 
@@ -197,13 +202,12 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                     // Existing competences are replaced wholesale, not merged: posting ["C#",
                     // "SQL"] over ["Java"] leaves exactly C# and SQL.
                     dbMentor.Competences.Clear();
-                    // The collection was just cleared, so this set starts empty; duplicate entries
-                    // in the posted list are still added once each, since the set is never filled
-                    // inside the loop.
+                    // The collection was just cleared, so this set starts empty; it records each
+                    // competence added, so a repeated entry in the posted list is stored once.
                     var competences = new HashSet<string>(dbMentor.Competences.Select(c => c.Name).Distinct());
                     foreach (var competence in mentor.Competences)
                     {
-                        if (!competences.Contains(competence))
+                        if (competences.Add(competence))
                         {
                             dbMentor.Competences.Add(new CompetenceItem { Name = competence });
                         }

@@ -16,23 +16,6 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
             this.site = site;
         }
 
-        private static FormUrlEncodedContent Profile(string school, string button) => new(Form(
-            "User.FirstName", "Ann", "User.LastName", "Lee", "DateOfBirth", "2000-05-20", "CurrentOccupation", "0",
-            "SchoolName", school, "SchoolYearStart", school == "" ? "0" : "2019", "SchoolYearEnd", school == "" ? "0" : "2023",
-            "PreviousStartupsCount", "1", "previousStartupNameList", "Alpha", "btnCreateCompany", button));
-
-        private static async Task<HttpResponseMessage> PostProfile(HttpClient client, string school, string button)
-        {
-            var form = await Profile(school, button).ReadAsStringAsync();
-            var values = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>();
-            foreach (var pair in form.Split('&'))
-            {
-                var parts = pair.Split('=');
-                values.Add(new(WebUtility.UrlDecode(parts[0]), WebUtility.UrlDecode(parts[1])));
-            }
-            return await PostForm(client, "/Profile", "/Profile/Create", values);
-        }
-
         [Fact]
         public async Task ProfileFormStoresAndShowsTheProfile()
         {
@@ -40,10 +23,10 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
             var client = await site.Register(email);
             Assert.Contains("name=\"btnCreateCompany\"", await client.GetStringAsync("/Profile"));
 
-            var refused = await PostProfile(client, "", "Skip");
+            var refused = await Profile(client, "", "Skip");
             Assert.Contains("SchoolName is required", await refused.Content.ReadAsStringAsync());
 
-            var response = await PostProfile(client, "DTU", "Create");
+            var response = await Profile(client, "DTU", "Create");
             Assert.Equal("/company/Create", response.Headers.Location.OriginalString, ignoreCase: true);
             var page = await client.GetStringAsync("/Profile");
             Assert.Contains("Ann Lee", page);
@@ -113,7 +96,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
             var mentor = await site.Mentor();
             var email = NewEmail();
             var member = await site.Register(email);
-            await PostProfile(member, "DTU", "Skip");
+            await Profile(member, "DTU", "Skip");
             var id = await Company(member, site.UserId(email), mentor.Id);
             await member.GetAsync($"/Company/{id}/Tasks?UpdComSel=true");
             Assert.Equal(id.ToString(), site.Sql($"SELECT SelectedCompanyId FROM UserProfiles WHERE UserId = '{site.UserId(email)}'"));

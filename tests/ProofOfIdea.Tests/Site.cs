@@ -148,6 +148,14 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
             return (client, UserId(email));
         }
 
+        /// <summary>Posts the profile form of a student (or, with no school, one missing its school).</summary>
+        public static Task<HttpResponseMessage> Profile(HttpClient client, string school, string button)
+        {
+            return PostForm(client, "/Profile", "/Profile/Create", Form("User.FirstName", "Ann", "User.LastName", "Lee",
+                "DateOfBirth", "2000-05-20", "CurrentOccupation", "0", "SchoolName", school, "SchoolYearStart", school == "" ? "0" : "2019",
+                "SchoolYearEnd", school == "" ? "0" : "2023", "PreviousStartupsCount", "1", "previousStartupNameList", "Alpha", "btnCreateCompany", button));
+        }
+
         /// <summary>Creates a company through the company form and returns its id.</summary>
         public static async Task<int> Company(HttpClient client, string administratorId, string mentorId, params string[] memberIds)
         {
