@@ -102,7 +102,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
 
             var admin = await site.SignIn(AdminEmail, AdminPassword);
             Assert.Contains("href=\"/Administration\"", await admin.GetStringAsync("/"));
-            Assert.NotEqual(HttpStatusCode.Found, (await admin.GetAsync("/Administration")).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await admin.GetAsync("/Administration")).StatusCode);
         }
     }
 }
