@@ -21,7 +21,9 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
         {
             var email = NewEmail();
             var client = await site.Register(email);
-            Assert.Contains("name=\"btnCreateCompany\"", await client.GetStringAsync("/Profile"));
+            var form = await client.GetStringAsync("/Profile");
+            Assert.Contains("name=\"btnCreateCompany\"", form);
+            Assert.Contains("name=\"SchoolYearStart\" type=\"text\" value=\"0\"", form);
 
             var refused = await Profile(client, "", "Skip");
             Assert.Contains("SchoolName is required", await refused.Content.ReadAsStringAsync());
