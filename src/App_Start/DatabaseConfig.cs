@@ -48,7 +48,6 @@ namespace DrateNo.ZENMEZO.ProofOfIdea
                         db.SaveChanges();
                     }
                 }
-                db.SaveChanges();
 
                 var userManager = new ApplicationUserManager(new UserStore<ApplicationUser>(db));
                 var email = ConfigurationManager.AppSettings["SuperAdminEmail"];

@@ -18,7 +18,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
 
         private static FormUrlEncodedContent MentorForm(string email, params string[] competences)
         {
-            var form = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>(Form("UserId", "", "Email", email, "FirstName", "Mia", "LastName", "Berg", "Biography", "Investor"));
+            var form = Form("UserId", "", "Email", email, "FirstName", "Mia", "LastName", "Berg", "Biography", "Investor");
             foreach (var competence in competences) form.Add(new("Competences", competence));
             return new FormUrlEncodedContent(form);
         }

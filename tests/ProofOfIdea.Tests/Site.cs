@@ -86,10 +86,11 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
             return await client.PostAsync(action, new FormUrlEncodedContent(values));
         }
 
-        public static Dictionary<string, string> Form(params string[] pairs)
+        /// <summary>Form fields from name, value pairs; a name may repeat.</summary>
+        public static List<KeyValuePair<string, string>> Form(params string[] pairs)
         {
-            var form = new Dictionary<string, string>();
-            for (var i = 0; i < pairs.Length; i += 2) form[pairs[i]] = pairs[i + 1];
+            var form = new List<KeyValuePair<string, string>>();
+            for (var i = 0; i < pairs.Length; i += 2) form.Add(new(pairs[i], pairs[i + 1]));
             return form;
         }
 
@@ -159,9 +160,9 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
         /// <summary>Creates a company through the company form and returns its id.</summary>
         public static async Task<int> Company(HttpClient client, string administratorId, string mentorId, params string[] memberIds)
         {
-            var form = new List<KeyValuePair<string, string>>(Form("Id", "0", "AdministratorId", administratorId, "MentorId", mentorId,
+            var form = Form("Id", "0", "AdministratorId", administratorId, "MentorId", mentorId,
                 "Name", "Acme", "ProfileDescription", "Rockets", "VATStatus", "1", "Membership", "m", "Place", "1", "Exit", "e",
-                "ExitBusiness", "e", "ExitScale", "e", "ClusterId", "1", "Status", "1"));
+                "ExitBusiness", "e", "ExitScale", "e", "ClusterId", "1", "Status", "1");
             foreach (var id in memberIds) form.Add(new("Members", id));
             var response = await client.PostAsync("/company/Create", new FormUrlEncodedContent(form));
             return int.Parse(Regex.Match(response.Headers.Location.OriginalString, "/Company/(\\d+)/Tasks").Groups[1].Value);
