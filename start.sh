@@ -8,7 +8,7 @@ PORT="${PORT:-8080}"
 FASTCGI_PORT="${FASTCGI_PORT:-9000}"
 MAIL_DIR="${MAIL_DIR:-$ROOT/mail}"
 RUN_DIR="$(mktemp -d)"
-export POI_DATA_DIR="${POI_DATA_DIR:-$ROOT/src/App_Data}" MONO_IOMAP=all
+export POI_DATA_DIR="${POI_DATA_DIR:-$ROOT/src/App_Data}"
 
 [ -f "$ROOT/src/bin/DrateNo.ZENMEZO.ProofOfIdea.dll" ] || dotnet build "$ROOT/src/ProofOfIdea.csproj" -nologo -v q
 

@@ -75,7 +75,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
         {
             if (ModelState.IsValid == false)
             {
-                return View("new", mailMsgModel);
+                return View("New", mailMsgModel);
             }
             ApplicationUser telUser = await this.UserManager.FindByNameAsync(User.Identity.Name);
             if (await this.UserManager.IsInRoleAsync(telUser.Id, RoleType.ZENMEZO_MENTORS) == false &&
