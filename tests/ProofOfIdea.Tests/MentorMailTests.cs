@@ -93,11 +93,14 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
             var refused = await member.PostAsync("/Mail/Send", new FormUrlEncodedContent(Form("Body", "Hi")));
             Assert.Contains("The Subject field is required.", await refused.Content.ReadAsStringAsync());
 
+            var mentorEmail = site.Sql($"SELECT Email FROM AspNetUsers WHERE Id = '{mentor.Id}'");
+            var mentorMails = site.MailsTo(mentorEmail).Count;
             var sent = await member.PostAsync("/Mail/Send", new FormUrlEncodedContent(Form("RecipientList", mentor.Id, "Subject", "Meeting", "Body", "Monday?")));
             Assert.Equal("/Mail/Send", sent.Headers.Location.OriginalString);
             Assert.Contains("Your message has been sent.", await member.GetStringAsync("/Mail/Send"));
             Assert.Contains("Meeting", await member.GetStringAsync("/Mail/Sent"));
-            Assert.Contains("Subject: New message at ZENMEZO", site.LastMailTo(site.Sql($"SELECT Email FROM AspNetUsers WHERE Id = '{mentor.Id}'")));
+            Assert.Equal(mentorMails + 1, site.MailsTo(mentorEmail).Count);
+            Assert.Contains("Subject: New message at ZENMEZO", site.LastMailTo(mentorEmail));
             Assert.Contains("<a href=\"/Mail/View?MailId=", await mentor.Client.GetStringAsync("/Mail/Inbox"));
         }
 

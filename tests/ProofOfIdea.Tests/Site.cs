@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -114,17 +115,20 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
 
         public static string NewEmail() => Guid.NewGuid().ToString("N") + "@test.localhost";
 
-        /// <summary>The text of the newest mail sent to the address.</summary>
-        public string LastMailTo(string email)
+        /// <summary>The texts of the mails sent to the address, oldest first.</summary>
+        public List<string> MailsTo(string email)
         {
-            string found = null;
-            foreach (var file in new DirectoryInfo(Path.Combine(MailDir, "new")).GetFiles())
+            var found = new List<string>();
+            foreach (var file in new DirectoryInfo(Path.Combine(MailDir, "new")).GetFiles().OrderBy(f => f.LastWriteTimeUtc))
             {
                 var text = File.ReadAllText(file.FullName);
-                if (text.Contains("To: " + email)) found = text;
+                if (text.Contains("To: " + email)) found.Add(text);
             }
             return found;
         }
+
+        /// <summary>The text of the newest mail sent to the address.</summary>
+        public string LastMailTo(string email) => MailsTo(email).LastOrDefault();
 
         /// <summary>Runs SQL on the site's database and returns what it prints.</summary>
         public string Sql(string sql)
