@@ -99,6 +99,8 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
             Assert.Equal("/Mail/Send", sent.Headers.Location.OriginalString);
             Assert.Contains("Your message has been sent.", await member.GetStringAsync("/Mail/Send"));
             Assert.Contains("Meeting", await member.GetStringAsync("/Mail/Sent"));
+            var sentId = site.Sql($"SELECT MAX(Id) FROM ZENMEZOMessageItems WHERE SenderId = '{site.UserId(email)}'");
+            Assert.Contains("<h1>Meeting</h1>", await member.GetStringAsync("/Mail/View?MailId=" + sentId));
             Assert.Equal(mentorMails + 1, site.MailsTo(mentorEmail).Count);
             Assert.Contains("Subject: New message at ZENMEZO", site.LastMailTo(mentorEmail));
             Assert.Contains("<a href=\"/Mail/View?MailId=", await mentor.Client.GetStringAsync("/Mail/Inbox"));
@@ -116,7 +118,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
             var message = await mentor.Client.GetStringAsync("/Mail/View?MailId=" + mailId);
             Assert.Contains("<h1>You are mentor of Acme</h1>", message);
             Assert.Contains("<br><br><a href=", message);
-            Assert.DoesNotContain("You are mentor of Acme", await member.GetStringAsync("/Mail/View?MailId=" + mailId));
+            Assert.DoesNotContain("You are mentor of Acme", await (await site.Register(NewEmail())).GetStringAsync("/Mail/View?MailId=" + mailId));
 
             await member.PostAsync("/Mail/Modify", new FormUrlEncodedContent(Form("btnModify", "delete", "modifySelectedList", mailId)));
             Assert.Contains("You are mentor of Acme", await mentor.Client.GetStringAsync("/Mail/Inbox"));
