@@ -248,19 +248,11 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
 
                     dbCompany.AdministratorId = model.AdministratorId;
                     dbCompany.Administrator = db.Users.FirstOrDefault(u => u.Id == model.AdministratorId);
+                    //the new mentor is notified once the company is saved and has its id
+                    bool mentorSelected = false;
                     if (string.IsNullOrWhiteSpace(model.MentorId) == false)
                     {
-                        //send a notification to the user that they have been selected (model.MentorId)
-                        if (dbCompany.Mentor == null || dbCompany.Mentor.Id != model.MentorId)
-                        {
-                            string mentorSelectMessageBody = ResourceLang.MailMentorSelectedBody;
-                            mentorSelectMessageBody = mentorSelectMessageBody.Replace("\r\n", "<br>");
-                            mentorSelectMessageBody = mentorSelectMessageBody.Replace("%%SENDER_NAME%%", currentUser.Fullname);
-                            mentorSelectMessageBody = mentorSelectMessageBody.Replace("%%COMPANY_NAME%%", dbCompany.Name);
-                            mentorSelectMessageBody = mentorSelectMessageBody.Replace("%%COMPANY_URL%%", "/Company/" + dbCompany.Id);
-                            string mentorSelectMessageSubject = ResourceLang.MailMentorSelectedSubject.Replace("%%COMPANY_NAME%%", dbCompany.Name);
-                            await ZENMEZOMessenger.SendAsync(model.MentorId, mentorSelectMessageBody, mentorSelectMessageSubject, this.User.Identity.GetUserId(), null);
-                        }
+                        mentorSelected = dbCompany.Mentor == null || dbCompany.Mentor.Id != model.MentorId;
                         dbCompany.Mentor = db.Users.FirstOrDefault(u => u.Id == model.MentorId);
                         dbCompany.MentorId = model.MentorId;
                     }
@@ -324,6 +316,17 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                     if (CompanyId <= 0)
                     {
                         CompanyId = dbCompany.Id; //load up new id
+                    }
+                    if (mentorSelected)
+                    {
+                        //send a notification to the user that they have been selected (model.MentorId)
+                        string mentorSelectMessageBody = ResourceLang.MailMentorSelectedBody;
+                        mentorSelectMessageBody = mentorSelectMessageBody.Replace("\r\n", "<br>");
+                        mentorSelectMessageBody = mentorSelectMessageBody.Replace("%%SENDER_NAME%%", currentUser.Fullname);
+                        mentorSelectMessageBody = mentorSelectMessageBody.Replace("%%COMPANY_NAME%%", dbCompany.Name);
+                        mentorSelectMessageBody = mentorSelectMessageBody.Replace("%%COMPANY_URL%%", "/Company/" + dbCompany.Id);
+                        string mentorSelectMessageSubject = ResourceLang.MailMentorSelectedSubject.Replace("%%COMPANY_NAME%%", dbCompany.Name);
+                        await ZENMEZOMessenger.SendAsync(model.MentorId, mentorSelectMessageBody, mentorSelectMessageSubject, this.User.Identity.GetUserId(), null);
                     }
                 }
 

@@ -53,6 +53,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
             Assert.Equal("14", site.Sql($"SELECT COUNT(*) FROM TaskAssignments WHERE Company_Id = {id}"));
             Assert.Equal("2", site.Sql($"SELECT COUNT(*) FROM UserCompanyMapping WHERE [Company.Id] = {id}"));
             Assert.Equal("You are mentor of Acme", site.Sql($"SELECT m.Subject FROM ZENMEZOMessageItems i JOIN ZENMEZOMessages m ON m.Id = i.Message_Id WHERE i.Recipient_Id = '{mentor.Id}'"));
+            Assert.Contains($"<a href=\"/Company/{id}\">", site.Sql($"SELECT m.Body FROM ZENMEZOMessageItems i JOIN ZENMEZOMessages m ON m.Id = i.Message_Id WHERE i.Recipient_Id = '{mentor.Id}'"));
             Assert.Contains("Subject: New message at ZENMEZO", site.LastMailTo(memberEmail));
             Assert.Contains("Acme", await admin.GetStringAsync($"/Company/{id}/Tasks"));
         }
