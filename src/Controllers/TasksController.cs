@@ -59,13 +59,15 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
         }
 
         /// <summary>
-        /// The state of an area's tasks in the user's selected company: 0 while some task is not
-        /// approved, 1 when all are approved, 2 when the mentor has confirmed them all.
+        /// The state of an area's tasks in the given company, or without one in the user's selected
+        /// company: 0 while some task is not approved, 1 when all are approved, 2 when the mentor
+        /// has confirmed them all.
         /// </summary>
-        public int GetTaskAreaStatus(TaskArea taskArea)
+        public int GetTaskAreaStatus(TaskArea taskArea, int CompanyId = -1)
         {
             var user = HttpContext.GetOwinContext().GetUserManager<ApplicationUserManager>().FindById(User.Identity.GetUserId());
-            var tasks = user?.Profile?.SelectedCompany?.Tasks.Where(t => t.Task.Area == taskArea).ToList();
+            var company = CompanyId == -1 ? user?.Profile?.SelectedCompany : HttpContext.GetOwinContext().Get<ApplicationDbContext>().Companies.FirstOrDefault(c => c.Id == CompanyId);
+            var tasks = company?.Tasks.Where(t => t.Task.Area == taskArea).ToList();
             if (tasks == null || tasks.Count == 0)
             {
                 return 0;

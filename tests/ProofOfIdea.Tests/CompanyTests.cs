@@ -122,6 +122,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
             Assert.Equal("/Company/Confirmed", confirm.Headers.Location.OriginalString);
             Assert.Equal("3|0", site.Sql($"SELECT SUM(t.Area = 1), SUM(t.Area = 2) FROM TaskAssignments a JOIN TaskItems t ON t.Id = a.Task_Id WHERE a.Company_Id = {id} AND a.ConfirmedByMentor_Id = '{mentor.Id}'"));
             Assert.Contains("data-status=\"2\">Proof of Idea", await member.GetStringAsync("/Tasks"));
+            Assert.Contains("data-status=\"2\"", await mentor.Client.GetStringAsync($"/Company/{id}/Tasks"));
         }
 
         [Fact]
