@@ -60,8 +60,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
             // an edit notifies only a newly chosen mentor, with the same link
             var second = await site.Mentor();
             foreach (var mentorId in new[] { mentor.Id, second.Id })
-                await admin.PostAsync($"/company/Create/{id}", new FormUrlEncodedContent(Form("Id", id.ToString(), "AdministratorId", site.UserId(adminEmail), "MentorId", mentorId,
-                    "Name", "Acme", "ProfileDescription", "Rockets", "VATStatus", "1", "Membership", "m", "Place", "1", "Exit", "e", "ExitBusiness", "e", "ExitScale", "e", "ClusterId", "1", "Status", "1")));
+                await admin.PostAsync($"/company/Create/{id}", new FormUrlEncodedContent(CompanyForm(id, site.UserId(adminEmail), mentorId)));
             Assert.Equal("1", site.Sql($"SELECT COUNT(*) FROM ZENMEZOMessageItems WHERE Recipient_Id = '{mentor.Id}'"));
             Assert.Contains($"<a href=\"/Company/{id}\">", site.Sql($"SELECT m.Body FROM ZENMEZOMessageItems i JOIN ZENMEZOMessages m ON m.Id = i.Message_Id WHERE i.Recipient_Id = '{second.Id}'"));
         }

@@ -161,12 +161,18 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
                 "SchoolYearEnd", school == "" ? "0" : "2023", "PreviousStartupsCount", "1", "previousStartupNameList", "Alpha", "btnCreateCompany", button));
         }
 
+        /// <summary>The company form's fields for company Acme (id 0 makes a new one).</summary>
+        public static List<KeyValuePair<string, string>> CompanyForm(int id, string administratorId, string mentorId)
+        {
+            return Form("Id", id.ToString(), "AdministratorId", administratorId, "MentorId", mentorId,
+                "Name", "Acme", "ProfileDescription", "Rockets", "VATStatus", "1", "Membership", "m", "Place", "1", "Exit", "e",
+                "ExitBusiness", "e", "ExitScale", "e", "ClusterId", "1", "Status", "1");
+        }
+
         /// <summary>Creates a company through the company form and returns its id.</summary>
         public static async Task<int> Company(HttpClient client, string administratorId, string mentorId, params string[] memberIds)
         {
-            var form = Form("Id", "0", "AdministratorId", administratorId, "MentorId", mentorId,
-                "Name", "Acme", "ProfileDescription", "Rockets", "VATStatus", "1", "Membership", "m", "Place", "1", "Exit", "e",
-                "ExitBusiness", "e", "ExitScale", "e", "ClusterId", "1", "Status", "1");
+            var form = CompanyForm(0, administratorId, mentorId);
             foreach (var id in memberIds) form.Add(new("Members", id));
             var response = await client.PostAsync("/company/Create", new FormUrlEncodedContent(form));
             return int.Parse(Regex.Match(response.Headers.Location.OriginalString, "/Company/(\\d+)/Tasks").Groups[1].Value);
