@@ -234,6 +234,17 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                     else
                     {
                         dbCompany = await db.Companies.FirstOrDefaultAsync(c => c.Id == model.Id);
+                        if (dbCompany == null)
+                        {
+                            this.ViewBag.ErrorMessage = ResourceLang.ErrorCompanyNotFound;
+                            return View("Error");
+                        }
+                        if (dbCompany.AdministratorId != currentUser.Id && dbCompany.MentorId != currentUser.Id && this.UserManager.IsInRole(currentUser.Id, "ZENMEZO_SuperAdmins") == false)
+                        {
+                            //only the administrator, the mentor and super administrators can edit
+                            this.ViewBag.ErrorMessage = ResourceLang.ErrorCompanyEditNotAllowed.Replace("%%URL_VIEW_COMPANY%%", "/company/" + model.Id);
+                            return View("Error");
+                        }
                         dbCompany.Exit = model.Exit;
                         dbCompany.ExitBusiness = model.ExitBusiness;
                         dbCompany.ExitScale = model.ExitScale;
@@ -262,6 +273,8 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                         dbCompany.ClusterId = model.ClusterId;
                     }
 
+                    //members who already belong to the company are not welcomed again
+                    var formerMemberIds = dbCompany.Members?.Select(m => m.Id).ToList() ?? new List<string>();
                     dbCompany.Members = new List<ApplicationUser>();
                     dbCompany.Members.Add(db.Users.FirstOrDefault(u => u.Id == model.AdministratorId)); //administrator is a member by definition
 
@@ -273,15 +286,18 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                             if ((memberUser = db.Users.FirstOrDefault(u => u.Id == memberUserId)) != null)
                             {
                                 dbCompany.Members.Add(memberUser);
-                                await ZENMEZOMessenger.SendAsync(
-                                    memberUserId,
-                                    ResourceLang.CompanyWelcomeMessageBody,
-                                    ResourceLang.CompanyWelcomeMessageSubject,
-                                    model.AdministratorId,
-                                    new Dictionary<string, string>
-                                    {{"%%COMPANY_NAME%%", model.Name},
-                                     {"%%FIRST_NAME%%", memberUser.FirstName},
-                                     {"%%ADMINISTRATOR_FULLNAME%%", dbCompany.Administrator.Fullname}});
+                                if (formerMemberIds.Contains(memberUserId) == false)
+                                {
+                                    await ZENMEZOMessenger.SendAsync(
+                                        memberUserId,
+                                        ResourceLang.CompanyWelcomeMessageBody,
+                                        ResourceLang.CompanyWelcomeMessageSubject,
+                                        model.AdministratorId,
+                                        new Dictionary<string, string>
+                                        {{"%%COMPANY_NAME%%", model.Name},
+                                         {"%%FIRST_NAME%%", memberUser.FirstName},
+                                         {"%%ADMINISTRATOR_FULLNAME%%", dbCompany.Administrator.Fullname}});
+                                }
                             }
                         }
                     }
@@ -396,6 +412,12 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                             break;
 
                         case "MENTORCONFIRM":
+                            //only the company's mentor confirms
+                            if (dbCompany.Mentor.Id != userId)
+                            {
+                                this.ViewBag.ErrorMessage = ResourceLang.ErrorCompanyEditNotAllowed.Replace("%%URL_VIEW_COMPANY%%", "/company/" + dbCompany.Id);
+                                return View("Error");
+                            }
                             //record the current user as confirming mentor
                             foreach (var task in from t in dbCompany.Tasks where t.Task.Area == TaskArea select t)
                             {
@@ -438,12 +460,15 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
             return base.View();
         }
 
+        [HttpPost]
         public async Task<ActionResult> ChangeStatus(CompanyViewModel model)
         {
             using (var db = new ApplicationDbContext())
             {
+                var userId = User.Identity.GetUserId();
                 var dbCompany = await db.Companies.FirstOrDefaultAsync(c => c.Id == model.Id);
-                if (dbCompany != null)
+                //the administrator, the mentor and super administrators change the status, as they edit the company
+                if (dbCompany != null && (dbCompany.AdministratorId == userId || dbCompany.MentorId == userId || this.UserManager.IsInRole(userId, "ZENMEZO_SuperAdmins")))
                 {
                     dbCompany.Status = model.Status;
                     await db.SaveChangesAsync();

@@ -36,10 +36,11 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
         {
             using (var db = new ApplicationDbContext())
             {
-                var task = db.Companies.FirstOrDefault(c => c.Id == CompanyId)?.Tasks.FirstOrDefault(t => t.Id == TaskId);
+                var userId = User.Identity.GetUserId();
+                //only the company's members and its mentor approve its tasks
+                var task = db.Companies.FirstOrDefault(c => c.Id == CompanyId && userId != null && (c.MentorId == userId || c.Members.Any(m => m.Id == userId)))?.Tasks.FirstOrDefault(t => t.Id == TaskId);
                 if (task != null)
                 {
-                    var userId = User.Identity.GetUserId();
                     var user = db.Users.FirstOrDefault(u => u.Id == userId);
                     if (task.ApprovedBy == null)
                     {

@@ -57,11 +57,16 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
             Assert.Contains("Subject: New message at ZENMEZO", site.LastMailTo(memberEmail));
             Assert.Contains("Acme", await admin.GetStringAsync($"/Company/{id}/Tasks"));
 
-            // an edit notifies only a newly chosen mentor, with the same link
+            // an edit notifies only a newly chosen mentor, with the same link, and welcomes no member again
             var second = await site.Mentor();
             foreach (var mentorId in new[] { mentor.Id, second.Id })
-                await admin.PostAsync($"/company/Create/{id}", new FormUrlEncodedContent(CompanyForm(id, site.UserId(adminEmail), mentorId)));
+            {
+                var form = CompanyForm(id, site.UserId(adminEmail), mentorId);
+                form.Add(new("Members", site.UserId(memberEmail)));
+                await admin.PostAsync($"/company/Create/{id}", new FormUrlEncodedContent(form));
+            }
             Assert.Equal("1", site.Sql($"SELECT COUNT(*) FROM ZENMEZOMessageItems WHERE Recipient_Id = '{mentor.Id}'"));
+            Assert.Equal("1|2", site.Sql($"SELECT COUNT(*), (SELECT COUNT(*) FROM UserCompanyMapping WHERE [Company.Id] = {id}) FROM ZENMEZOMessageItems WHERE Recipient_Id = '{site.UserId(memberEmail)}'"));
             Assert.Contains($"<a href=\"/Company/{id}\">", site.Sql($"SELECT m.Body FROM ZENMEZOMessageItems i JOIN ZENMEZOMessages m ON m.Id = i.Message_Id WHERE i.Recipient_Id = '{second.Id}'"));
         }
 
@@ -79,13 +84,21 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
                 Assert.Contains("action=\"/company/Create", await editor.GetStringAsync($"/company/Create/{id}"));
             }
 
-            var stranger = await site.Register(NewEmail());
+            var strangerEmail = NewEmail();
+            var stranger = await site.Register(strangerEmail);
             Assert.Contains($"<a href=\"/company/{id}\">", await stranger.GetStringAsync($"/company/Create/{id}"));
             var readOnly = await stranger.GetStringAsync($"/company/{id}");
             Assert.DoesNotContain("<form action=\"/company/Create", readOnly);
             Assert.Contains("Rockets", readOnly);
             Assert.Equal("4", site.Sql($"SELECT ImpressionCount FROM Company WHERE Id = {id}"));
             Assert.Contains("The company was not found.", await stranger.GetStringAsync("/company/99999"));
+
+            // a stranger changes neither the company nor its status
+            var refused = await stranger.PostAsync($"/company/Create/{id}", new FormUrlEncodedContent(CompanyForm(id, site.UserId(strangerEmail), mentor.Id)));
+            Assert.Contains($"<a href=\"/company/{id}\">", await refused.Content.ReadAsStringAsync());
+            await stranger.PostAsync("/Company/ChangeStatus", new FormUrlEncodedContent(Form("Id", id.ToString(), "Status", "Closed")));
+            Assert.Equal(HttpStatusCode.NotFound, (await admin.GetAsync($"/Company/ChangeStatus?Id={id}&Status=Closed")).StatusCode);
+            Assert.Equal(site.UserId(adminEmail) + "|1", site.Sql($"SELECT AdministratorId, Status FROM Company WHERE Id = {id}"));
 
             await admin.PostAsync("/Company/ChangeStatus", new FormUrlEncodedContent(Form("Id", id.ToString(), "Status", "Paused")));
             Assert.Equal("2", site.Sql($"SELECT Status FROM Company WHERE Id = {id}"));
@@ -116,11 +129,14 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
             Assert.Equal("True", await member.GetStringAsync($"/Tasks/ToggleTaskStatus/{first}?CompanyId={id}"));
             Assert.Equal("", site.Sql($"SELECT DateApproved FROM TaskAssignments WHERE Id = {first}"));
             Assert.Contains("data-status=\"0\"", await member.GetStringAsync("/Tasks"));
+            Assert.Equal("False", await (await site.Register(NewEmail())).GetStringAsync($"/Tasks/ToggleTaskStatus/{first}?CompanyId={id}"));
 
             foreach (var task in site.Sql($"SELECT a.Id FROM TaskAssignments a JOIN TaskItems t ON t.Id = a.Task_Id WHERE a.Company_Id = {id} AND t.Area = 1").Split('\n'))
                 await member.GetAsync($"/Tasks/ToggleTaskStatus/{task}?CompanyId={id}");
             Assert.Contains("data-status=\"1\">Proof of Idea", await member.GetStringAsync("/Tasks"));
 
+            await member.PostAsync("/Company/SubmitConfirmation", new FormUrlEncodedContent(Form("CompanyId", id.ToString(), "TaskArea", "POI", "TaskVerify", "MENTORCONFIRM")));
+            Assert.Equal("0", site.Sql($"SELECT COUNT(*) FROM TaskAssignments WHERE Company_Id = {id} AND DateConfirmed IS NOT NULL"));
             var request = await member.PostAsync("/Company/SubmitConfirmation", new FormUrlEncodedContent(Form("CompanyId", id.ToString(), "TaskArea", "POI", "TaskVerify", "REQUESTCONFIRM")));
             Assert.Equal("/Company/ConfirmationSent", request.Headers.Location.OriginalString);
             Assert.Equal("1", site.Sql($"SELECT COUNT(*) FROM ZENMEZOMessageItems i JOIN ZENMEZOMessages m ON m.Id = i.Message_Id WHERE i.Recipient_Id = '{mentor.Id}' AND m.Subject = 'Acme: Please confirm the tasks'"));
