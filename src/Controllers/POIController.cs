@@ -31,6 +31,8 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
             using (ApplicationDbContext db = new ApplicationDbContext())
             {
                 Company company = db.Companies.Where(c => c.Id == companyId).FirstOrDefault();
+                if (company == null)
+                    return HttpNotFound();
                 if (company.BusinessProposals.Count == 0)
                 {
                     BusinessProposal mmBusinessProposal = new BusinessProposal
@@ -47,6 +49,8 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                     .Include(bp => bp.ProposalAnswers)
                     .Include(bp => bp.ProposalAnswers.Select(pa => pa.Attachments))
                     .Where(bp => bp.Version == version && bp.CompanyId == company.Id).FirstOrDefault();
+                if (businessProposal == null)
+                    return HttpNotFound();
 
                 System.Diagnostics.Trace.WriteLine("body:" + businessProposal.ProposalAnswers.Any(pa => pa.QuestionNo == 1));
                 var vm = new POIViewModel
@@ -66,6 +70,8 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
             {
                 BusinessProposal existingBusinessProposal =
                     db.BusinessProposals.Where(bp => bp.Id == answer.BusinessProposalId).First();
+                if (!isMember(existingBusinessProposal.CompanyId) && !User.IsInRole("ZENMEZO_Mentors"))
+                    return RedirectToAction("Index", "Profile");
 
                 if (answer.Body == null && existingBusinessProposal.Status != BusinessProposal.ProposalStatus.Draft)
                 {
@@ -145,12 +151,14 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                 return Json(new { url = "" });
             }
         }
-        [HttpGet]
+        [HttpPost]
         public bool DeleteAttachment(string id)
         {
             using (ApplicationDbContext db = new ApplicationDbContext())
             {
                 AnswerAttachment attachment = db.AnswerAttachments.Where(aa => aa.Id.ToString() == id).FirstOrDefault();
+                if (attachment == null || !isMember(attachment.Answer.BusinessProposal.CompanyId))
+                    return false;
                 var userAttachmentPath = Server.MapPath("~/Attachments/");
                 var path = Path.Combine(userAttachmentPath, attachment.StorageFileName);
                 if (System.IO.File.Exists(path))
@@ -164,11 +172,13 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
         }
 
         [HttpGet]
-        public FileContentResult Attachment(string id)
+        public ActionResult Attachment(string id)
         {
             using (ApplicationDbContext db = new ApplicationDbContext())
             {
                 AnswerAttachment attachment = db.AnswerAttachments.Where(aa => aa.Id.ToString() == id).FirstOrDefault();
+                if (attachment == null || (!isMember(attachment.Answer.BusinessProposal.CompanyId) && !User.IsInRole("ZENMEZO_Mentors")))
+                    return HttpNotFound();
                 string span = Path.GetExtension(attachment.FileName);
 
                 var attachmentPath = Path.Combine(Server.MapPath("~/Attachments/"), attachment.StorageFileName);
@@ -199,9 +209,12 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
         [HttpPost]
         public ActionResult UploadFile(AnswerAttachment attachment, HttpPostedFileBase fileUpload)
         {
+            if (!isMember(HttpContext.GetOwinContext().Get<ApplicationDbContext>().ProposalAnswers.Where(pa => pa.Id == attachment.ProposalAnswerId).Select(pa => pa.BusinessProposal.CompanyId).FirstOrDefault()))
+                return RedirectToAction("Index", "Profile");
             attachment.Id = Guid.NewGuid();
             attachment.FileName = fileUpload.FileName;
-            attachment.StorageFileName = string.Format("{0}{1}", attachment.Id, Path.GetExtension(fileUpload.FileName));
+            //stored without the client's extension, so the server never runs an uploaded page
+            attachment.StorageFileName = attachment.Id.ToString();
 
             var userAttachmentPath = Server.MapPath("~/Attachments/");
             fileUpload.SaveAs(Path.Combine(userAttachmentPath, attachment.StorageFileName));
@@ -231,7 +244,8 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
 
                 var userManager = HttpContext.GetOwinContext().GetUserManager<ApplicationUserManager>();
 
-                if (existingBusinessProposal.Status != BusinessProposal.ProposalStatus.Closed)
+                //only the company's members send its proposal
+                if (existingBusinessProposal.Status != BusinessProposal.ProposalStatus.Closed && isMember(existingBusinessProposal.CompanyId))
                 {
                     db.BusinessProposals.Attach(existingBusinessProposal);
                     existingBusinessProposal.Status = BusinessProposal.ProposalStatus.Closed;
@@ -294,6 +308,12 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
             }
         }
 
+        //whether the signed-in user is a member of the company
+        private bool isMember(int companyId)
+        {
+            return UserManagerExtensions.FindById(HttpContext.GetOwinContext().GetUserManager<ApplicationUserManager>(), User.Identity.GetUserId()).Companies.Any(company => company.Id == companyId);
+        }
+
         private void SendMessages(ApplicationUserManager userManager, Company company)
         {
             // The request's own context holds the company and the users that the messages reference
@@ -323,7 +343,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                     else
                     {
                         string body = "Your Proff of Concept proposal for {{COMPANYNAME}} has been sendt to {{MENTOR}} for reviewing.".Replace("{{COMPANYNAME}}", company.Name);
-                        body = body.Replace("{{MENTOR}}", user.Fullname);
+                        body = body.Replace("{{MENTOR}}", company.Mentor.Fullname);
                         ZENMEZOMessageItem messageItem = new ZENMEZOMessageItem
                         {
                             Recipient = user,
@@ -375,7 +395,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
             else
             {
                 string adminCopyBody = "Your Proff of Concept proposal for {{COMPANYNAME}} has been sendt to {{MENTOR}} for reviewing.".Replace("{{COMPANYNAME}}", company.Name);
-                adminCopyBody = adminCopyBody.Replace("{{MENTOR}}", company.Administrator.Fullname);
+                adminCopyBody = adminCopyBody.Replace("{{MENTOR}}", company.Mentor.Fullname);
                 return new ZENMEZOMessageItem
                 {
                     Recipient = userManager.FindById(User.Identity.GetUserId()),

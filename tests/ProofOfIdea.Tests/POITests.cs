@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -63,8 +64,16 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
             var download = await member.GetAsync("/POI/Attachment/" + attachmentId);
             Assert.Equal("application/pdf", download.Content.Headers.ContentType.MediaType);
             Assert.Equal("plan", await download.Content.ReadAsStringAsync());
+            Assert.DoesNotContain(".pdf", site.Sql($"SELECT StorageFileName FROM AnswerAttachments WHERE ProposalAnswerId = {answerId}"));
 
-            Assert.Equal("True", await member.GetStringAsync("/POI/DeleteAttachment/" + attachmentId));
+            // a stranger neither reads, deletes nor answers
+            var stranger = await site.Register(NewEmail());
+            Assert.Equal(HttpStatusCode.NotFound, (await stranger.GetAsync("/POI/Attachment/" + attachmentId)).StatusCode);
+            Assert.Equal("False", await (await stranger.PostAsync("/POI/DeleteAttachment/" + attachmentId, null)).Content.ReadAsStringAsync());
+            await Save(stranger, proposalId, "taken");
+            Assert.Equal("1|second", site.Sql($"SELECT (SELECT COUNT(*) FROM AnswerAttachments WHERE ProposalAnswerId = {answerId}), Body FROM ProposalAnswers WHERE BusinessProposalId = {proposalId}"));
+
+            Assert.Equal("True", await (await member.PostAsync("/POI/DeleteAttachment/" + attachmentId, null)).Content.ReadAsStringAsync());
             Assert.Equal("0", site.Sql($"SELECT COUNT(*) FROM AnswerAttachments WHERE ProposalAnswerId = {answerId}"));
         }
 
@@ -89,6 +98,8 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Tests
         public async Task SendingClosesTheVersionAndTellsEveryone()
         {
             var (member, mentor, id, proposalId) = await Proposal();
+            await (await site.Register(NewEmail())).GetAsync($"/poi/send/{proposalId}");
+            Assert.Equal("1", site.Sql($"SELECT Status FROM BusinessProposals WHERE Id = {proposalId}"));
             await member.GetAsync($"/poi/send/{proposalId}");
             Assert.Equal("2", site.Sql($"SELECT Status FROM BusinessProposals WHERE Id = {proposalId}"));
             var mentorId = site.Sql($"SELECT MentorId FROM Company WHERE Id = {id}");
