@@ -185,7 +185,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                 }
                 else
                 {
-                    dbMentor.User.ImageUrl = "/Content/Images/profileimage.png";
+                    dbMentor.User.ImageUrl = HttpImageUpload.Save(HttpContext) ?? "/Content/Images/profileimage.png";
                 }
                 dbMentor.User.FirstName = mentor.FirstName;
                 dbMentor.User.LastName = mentor.LastName;

@@ -122,7 +122,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                 {
                     user.Profile.PreviousStartups = new List<Models.CompanyStartup>();
                 }
-                var ids = user.Profile.PreviousStartups.Where(ps => previousStartupNameList.FirstOrDefault(psn => psn == ps.Name) == null).Select(ps => ps.Id).ToArray();
+                var ids = user.Profile.PreviousStartups.Where(ps => previousStartupNameList?.FirstOrDefault(psn => psn == ps.Name) == null).Select(ps => ps.Id).ToArray();
                 for (var i = 0; i < ids.Length; i++)
                 {
                     var delStartupId = ids[i];
@@ -141,7 +141,12 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                 user.Profile.PreviousStartups = model.PreviousStartups;
             }
 
-            await HttpContext.GetOwinContext().GetUserManager<ApplicationUserManager>().UpdateAsync(user);
+            var result = await HttpContext.GetOwinContext().GetUserManager<ApplicationUserManager>().UpdateAsync(user);
+            if (!result.Succeeded)
+            {
+                result.Errors.ToList().ForEach(error => ModelState.AddModelError(string.Empty, error));
+                return View(model);
+            }
             switch (btnCreateCompany)
             {
                 case "Create":

@@ -13,8 +13,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Shared
 
         /// <summary>
         /// Stores a message from senderId to recipientId and e-mails the recipient a notice. Any
-        /// failure, including a null body, is swallowed, so callers never learn whether anything
-        /// was stored or mailed.
+        /// failure, including a null body, is thrown on to the caller.
         /// </summary>
         public static async Task SendAsync(String recipientId, string body, string subject = null, String senderId = null, Dictionary<string, string> magicWordList = null)
         {
@@ -70,9 +69,9 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Shared
 
                         // SmtpClient is built with no arguments, so host and credentials come from
                         // the application's mail configuration.
-                        var smtpClient = new System.Net.Mail.SmtpClient();
+                        using (var smtpClient = new System.Net.Mail.SmtpClient())
+                        using (System.Net.Mail.MailMessage msg = new System.Net.Mail.MailMessage())
                         {
-                            System.Net.Mail.MailMessage msg = new System.Net.Mail.MailMessage();
                             msg.Subject = ResourceLang.MailNotificationSubject;
                             msg.IsBodyHtml = true;
                             // The notice uses only fixed resource text; the message subject and
@@ -80,8 +79,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Shared
                             msg.Body = ResourceLang.MailNotificationBody; ;
 
                             msg.From = new System.Net.Mail.MailAddress(ResourceLang.MailSenderAddress, ResourceLang.MailSenderName);
-                            // A null recipient Email throws here, after the save, and the catch
-                            // below swallows it.
+                            // A null recipient Email throws here, after the save.
                             msg.To.Add(userRecipient.Email);
                             await smtpClient.SendMailAsync(msg);
                         }
@@ -91,6 +89,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Shared
             }
             catch (Exception)
             {
+                throw;
             }
 
         }
