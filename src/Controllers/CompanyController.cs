@@ -52,7 +52,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                     return View("Error");                    
                 }
 
-                if (dbCompany.AdministratorId == User.Identity.GetUserId() || dbCompany.MentorId == User.Identity.GetUserId() || this.UserManager.IsInRole(User.Identity.GetUserId(), "ZENMEZO_SuperAdmins"))
+                if (this.mayEdit(dbCompany))
                 {
                     return View("Create", this.getCompanyVM(dbCompany));
                 }
@@ -169,6 +169,12 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                 return base.View("Tasks", this.getCompanyVM(dbCompany));
             }
         }
+        //the administrator, the mentor and super administrators edit a company
+        private bool mayEdit(Company dbCompany)
+        {
+            return dbCompany.AdministratorId == User.Identity.GetUserId() || dbCompany.MentorId == User.Identity.GetUserId() || this.UserManager.IsInRole(User.Identity.GetUserId(), "ZENMEZO_SuperAdmins");
+        }
+
         //builds the view model from a database company
         private CompanyViewModel getCompanyVM(Company dbCompany )
         {
@@ -239,7 +245,7 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
                             this.ViewBag.ErrorMessage = ResourceLang.ErrorCompanyNotFound;
                             return View("Error");
                         }
-                        if (dbCompany.AdministratorId != currentUser.Id && dbCompany.MentorId != currentUser.Id && this.UserManager.IsInRole(currentUser.Id, "ZENMEZO_SuperAdmins") == false)
+                        if (this.mayEdit(dbCompany) == false)
                         {
                             //only the administrator, the mentor and super administrators can edit
                             this.ViewBag.ErrorMessage = ResourceLang.ErrorCompanyEditNotAllowed.Replace("%%URL_VIEW_COMPANY%%", "/company/" + model.Id);
@@ -465,10 +471,9 @@ namespace DrateNo.ZENMEZO.ProofOfIdea.Controllers
         {
             using (var db = new ApplicationDbContext())
             {
-                var userId = User.Identity.GetUserId();
                 var dbCompany = await db.Companies.FirstOrDefaultAsync(c => c.Id == model.Id);
-                //the administrator, the mentor and super administrators change the status, as they edit the company
-                if (dbCompany != null && (dbCompany.AdministratorId == userId || dbCompany.MentorId == userId || this.UserManager.IsInRole(userId, "ZENMEZO_SuperAdmins")))
+                //those who edit the company change its status
+                if (dbCompany != null && this.mayEdit(dbCompany))
                 {
                     dbCompany.Status = model.Status;
                     await db.SaveChangesAsync();
